@@ -1,0 +1,43 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace IBM.Fenmeto {
+    public class WLProcedureInvocationFailResponse : WLFailResponse {
+        private static readonly String JSON_KEY_ERROR_MESSAGES = "errors";
+        private JObject jsonResult;
+
+        public WLProcedureInvocationFailResponse(WLResponse response) : base(response) {}
+
+        public WLProcedureInvocationFailResponse(WLFailResponse response) : base((WLResponse)response) {
+            setErrorCode(response.getErrorCode());
+            setErrorMsg(response.getErrorMsg());
+        }
+
+        public List<String> getProcedureInvocationErrors() {
+            List<String> errors = new List<String>();
+            try {
+                if (getResult() != null && getResult().Value<String>(JSON_KEY_ERROR_MESSAGES) != null) {
+                    errors = getResult().Values<String>(JSON_KEY_ERROR_MESSAGES).ToList<String>();
+                }
+            } catch (JsonReaderException) {}
+
+            return errors;
+        }
+
+        public JObject getResult() {
+            if (jsonResult == null && responseText != null && responseText.Length > 0) {
+                int initialBodyIndex = responseText.IndexOf("{");
+                String errorBody = responseText.Substring(initialBodyIndex, responseText.LastIndexOf("}") + 1 - initialBodyIndex);
+                jsonResult = JObject.Parse(errorBody);
+            }
+            return jsonResult;
+        }
+
+        public JObject getJSONResult() {
+            return getResult();
+        }
+    }
+}
