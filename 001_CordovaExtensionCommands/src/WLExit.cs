@@ -8,6 +8,8 @@ namespace Cordova.Extension.Commands
     public class WLExit : BaseCommand
     {
         public void exit(string options)
-        {}
+        {
+            Application.Current.Terminate();
+        }
     }
 }

@@ -1,15 +1,18 @@
 using Newtonsoft.Json.Linq;
 
 namespace IBM.Fenmeto {
-    public class NoProvisioningChallengeHandler : WLChallengeHandler {
+    public class NoProvisioningChallengeHandler : BaseDeviceAuthChallengeHandler {
 
       private static readonly string ID = "ID";
+      private static readonly string TOKEN = "token";
 
       public NoProvisioningChallengeHandler(string realm) : base (realm) { }
         
-      public override void handleChallenge(JObject challenge) { }
+      public override void handleChallenge(JObject challenge) {
+        getDeviceAuthDataAsync(challenge.Value<string>(TOKEN));
+      }
 
-      protected void onDeviceAuthDataReady(JObject data){
+      protected override void onDeviceAuthDataReady(JObject data){
         JObject json = new JObject(data);
         json.Add(ID, data);
         submitChallengeAnswer(json);

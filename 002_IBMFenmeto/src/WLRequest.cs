@@ -113,10 +113,7 @@ namespace IBM.Fenmeto
 
                 try
                 {
-                    using (response = (HttpWebResponse)request.EndGetResponse(asyncResult))
-                    {
-
-                    }
+                    response = (HttpWebResponse)request.EndGetResponse(asyncResult);
 
                     string responseString;
                     System.IO.Stream webResponseStream = response.GetResponseStream();
@@ -269,7 +266,7 @@ namespace IBM.Fenmeto
             postRequest.Headers["device"] = getDeviceInfoJSONString();
         }
 
-        private String getDeviceInfoJSONString()
+        internal static String getDeviceInfoJSONString()
         {
             JObject jsonObj = new JObject();
             JTokenWriter jsonModel = new JTokenWriter();
@@ -384,7 +381,7 @@ namespace IBM.Fenmeto
 				}
 			}
 
-			String authorizationHeader = jsonChallengeAnswers.ToString();
+			String authorizationHeader = jsonChallengeAnswers.ToString(Formatting.None);
             postRequest.Headers[AUTHORIZATION] = authorizationHeader;
             wlAnswers.Clear();
         }

@@ -5,6 +5,9 @@ namespace IBM.Fenmeto {
 
       private static readonly string ID = "id";
       private static readonly string VERSION = "version";
+      private static readonly string TOKEN = "token";
+      private static readonly string APP = "app";
+      private static readonly string DEVICE = "device";
 
       public BaseDeviceAuthChallengeHandler(string realm) : base (realm) { }  
 
@@ -17,6 +20,11 @@ namespace IBM.Fenmeto {
         WLClient client = WLClient.getInstance();
         appData.Add(ID, client.getConfig().getAppId());
         appData.Add(VERSION, client.getConfig().getApplicationVersion());
+        devicePropertiesData.Merge(JObject.Parse(WLRequest.getDeviceInfoJSONString()));
+        securityTokenData.Add(TOKEN, token);
+        securityTokenData.Add(APP, appData);
+        securityTokenData.Add(DEVICE, devicePropertiesData);
+        onDeviceAuthDataReady(securityTokenData);
       }
     }
 }

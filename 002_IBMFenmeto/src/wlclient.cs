@@ -43,6 +43,7 @@ namespace IBM.Fenmeto {
 
         private void registerDefaultChallengeHandlers() {
             registerChallengeHandler(new AntiXSRFChallengeHandler(ANTI_XSRF_REALM));
+            registerChallengeHandler(new NoProvisioningChallengeHandler(NO_PROVISIONING_REALM));
         }
 
         private void registerChallengeHandler(BaseChallengeHandler<JObject> challengeHandler) {

@@ -19,8 +19,8 @@ namespace IBM.Fenmeto {
         public List<String> getProcedureInvocationErrors() {
             List<String> errors = new List<String>();
             try {
-                if (getResult() != null && getResult().Value<String>(JSON_KEY_ERROR_MESSAGES) != null) {
-                    errors = getResult().Values<String>(JSON_KEY_ERROR_MESSAGES).ToList<String>();
+                if (getResult() != null && getResult()[JSON_KEY_ERROR_MESSAGES] != null) {
+                    errors = new JToken[] { getResult()[JSON_KEY_ERROR_MESSAGES] }.Values<String>().ToList<String>();
                 }
             } catch (JsonReaderException) {}
 

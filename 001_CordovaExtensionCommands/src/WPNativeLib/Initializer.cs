@@ -18,7 +18,7 @@ namespace WPNativeLib
         {
             try
             {
-                XElement xe = XElement.Load("Resources\\fenmeto.xml");
+                XElement xe = XElement.Load("Resources/fenmeto.xml");
                 var elements = xe.Elements();
 
                 foreach (XElement element in elements)
