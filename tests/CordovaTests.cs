@@ -77,11 +77,11 @@ namespace Tests
             Call("WLApplicationBar", "addItem", "[\"keep1\",\"Refresh\",\"refresh.png\",\"true\"]");
             Call("WLApplicationBar", "addItem", "[\"keep2\",\"Stop\",\"/stop.png\",\"false\"]");
             var refresh = (ApplicationBarIconButton)bar.Buttons[0];
-            Assert.Equal(new Uri("/applicationBar//refresh.png", UriKind.Relative), refresh.IconUri);
+            Assert.Equal(new Uri("/applicationBar/refresh.png", UriKind.Relative), refresh.IconUri);
 
             Call("WLApplicationBar", "updateItem", "[\"keep1\",\"Reload\",\"/reload.png\",\"true\"]");
             Assert.Equal("Reload", refresh.Text);
-            Assert.Equal(new Uri("/applicationBar//reload.png", UriKind.Relative), refresh.IconUri);
+            Assert.Equal(new Uri("/applicationBar/reload.png", UriKind.Relative), refresh.IconUri);
 
             Call("WLApplicationBar", "setEnabled", "[\"false\"]");
             Assert.Equal("\"false\"", Call("WLApplicationBar", "isEnabled", "[]").Message);

@@ -79,7 +79,7 @@ namespace Cordova.Extension.Commands
         {
             button.Text = args[1];
             string iconUriString = ((args[2].StartsWith("/")) ? "" : "/") + args[2];
-            string iconUri = "/applicationBar/" + iconUriString;
+            string iconUri = "/applicationBar" + iconUriString;
             button.IconUri = new Uri(iconUri, UriKind.Relative);
             button.originalIsEnabled = Boolean.Parse(args[3]);
             button.IsEnabled = button.originalIsEnabled && enableState; // update the enabled state.
