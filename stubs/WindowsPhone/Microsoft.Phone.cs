@@ -187,7 +187,7 @@ namespace Microsoft.Phone.Net.NetworkInformation
         public static bool IsWiFiEnabled { get; set; }
     }
 
-    public enum NetworkInterfaceType { Wireless80211, MobileBroadbandGsm, Ethernet }
+    public enum NetworkInterfaceType { Wireless80211, Ethernet }
     public enum ConnectState { Connected, Disconnected }
 
     public class NetworkInterfaceInfo

@@ -53,8 +53,8 @@ namespace System.Windows
     // The phone's screen, in its portrait size.
     public class Content
     {
-        public double ActualWidth { get; set; } = 480;
-        public double ActualHeight { get; set; } = 800;
+        public double ActualWidth { get; } = 480;
+        public double ActualHeight { get; } = 800;
     }
 
     public class Deployment
