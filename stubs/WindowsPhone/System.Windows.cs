@@ -86,14 +86,10 @@ namespace System.Windows
     {
         public Rect(double x, double y, double width, double height)
         {
-            X = x;
-            Y = y;
             Width = width;
             Height = height;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
     }
@@ -104,12 +100,11 @@ namespace System.Windows
 
     public struct FontWeight
     {
-        public int Weight { get; set; }
     }
 
     public static class FontWeights
     {
-        public static FontWeight ExtraBold { get; } = new FontWeight { Weight = 800 };
+        public static FontWeight ExtraBold { get; } = new FontWeight();
     }
 
     public class RoutedEventArgs : EventArgs
