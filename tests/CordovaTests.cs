@@ -67,6 +67,19 @@ namespace Tests
             nextStart.Call("Push", "subscribe", "[]");
             Assert.Equal(subscribed.Message, nextStart.Results.Single().Message);
             Assert.Same(channel, HttpNotificationChannel.Find("WLPushChannel"));
+
+            // Without a push sender setting, the new channel is bound to no service.
+            channel.Close();
+            IsolatedStorageSettings.ApplicationSettings.Remove("wl.pushSender");
+            try
+            {
+                Assert.Equal(PluginResult.Status.OK, Call("Push", "subscribe", "[]").Result);
+                Assert.Null(HttpNotificationChannel.Find("WLPushChannel").ServiceName);
+            }
+            finally
+            {
+                new WPNativeLib.Initializer();
+            }
         }
 
         [Fact]

@@ -40,9 +40,9 @@ namespace Cordova.Extension.Commands
         {
             string serviceName = null;
             HttpNotificationChannel channel = null;
-            // The stored push sender must be an XElement, because the cast below throws on any
-            // other type.
-            object pushSender = IsolatedStorageSettings.ApplicationSettings[PUSH_SENDER];
+            // A stored push sender must be an XElement, because the cast below throws on any
+            // other type; with none stored, the channel gets no service name.
+            object pushSender = IsolatedStorageSettings.ApplicationSettings.Contains(PUSH_SENDER) ? IsolatedStorageSettings.ApplicationSettings[PUSH_SENDER] : null;
             if (pushSender != null)
             {
                 XElement pushSenderElement = (XElement)pushSender;
@@ -123,9 +123,14 @@ namespace Cordova.Extension.Commands
             }
         }
 
-        // Registers for all the events of the given push channel.
+        // Registers for all the events of the given push channel, once: a handler that this
+        // command registered before is removed first.
         private void registerPushChannelToEvents()
         {
+            pushChannel.ChannelUriUpdated -= new EventHandler<NotificationChannelUriEventArgs>(PushChannel_ChannelUriUpdated);
+            pushChannel.ErrorOccurred -= new EventHandler<NotificationChannelErrorEventArgs>(PushChannel_ErrorOccurred);
+            pushChannel.HttpNotificationReceived -= new EventHandler<HttpNotificationEventArgs>(PushChannel_HttpNotificationReceived);
+            pushChannel.ShellToastNotificationReceived -= new EventHandler<Microsoft.Phone.Notification.NotificationEventArgs>(PushChannel_ShellToastNotificationReceived);
             pushChannel.ChannelUriUpdated += new EventHandler<NotificationChannelUriEventArgs>(PushChannel_ChannelUriUpdated);
             pushChannel.ErrorOccurred += new EventHandler<NotificationChannelErrorEventArgs>(PushChannel_ErrorOccurred);
             pushChannel.HttpNotificationReceived += new EventHandler<HttpNotificationEventArgs>(PushChannel_HttpNotificationReceived);

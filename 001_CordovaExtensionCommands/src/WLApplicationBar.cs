@@ -153,8 +153,11 @@ namespace Cordova.Extension.Commands
         {
             string[] args = JsonHelper.Deserialize<string[]>(options);
             double opacity = Double.Parse(args[0]);
-            applicationBar.Opacity = opacity;
-            DispatchCommandResult();
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                applicationBar.Opacity = opacity;
+                DispatchCommandResult();
+            });
         }
 
         private void onButtonClick(object sender, EventArgs e)

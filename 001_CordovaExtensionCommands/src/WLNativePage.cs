@@ -71,7 +71,7 @@ namespace Cordova.Extension.Commands
                         return;
                     }
                     grid = currentPage.FindName("LayoutRoot") as Grid;
-                    if (grid.Children.Count > 1)
+                    if (grid != null && grid.Children.Count > 1)
                     {
                         // ^ only have a single instance of a native page. if one is already loaded. return.
                         DispatchCommandResult(new PluginResult(PluginResult.Status.ERROR,

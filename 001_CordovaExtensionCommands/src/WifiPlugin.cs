@@ -28,8 +28,8 @@ namespace Cordova.Extension.Commands
             }
 
             // Strength is always 100 and connected is always true. The SSID is the wireless
-            // interface's name.
-            this.DispatchCommandResult(new PluginResult(PluginResult.Status.OK, string.Format("[{{\"SSID\": \"{0}\", \"strength\": 100, \"connected\": true}}]", ssid)));
+            // interface's name, with its backslashes and quotes escaped for JSON.
+            this.DispatchCommandResult(new PluginResult(PluginResult.Status.OK, string.Format("[{{\"SSID\": \"{0}\", \"strength\": 100, \"connected\": true}}]", ssid.Replace("\\", "\\\\").Replace("\"", "\\\""))));
         }
 
         private static string GetCurrentSsid()

@@ -129,6 +129,12 @@ namespace Microsoft.Phone.Notification
             ChannelUriUpdated?.Invoke(this, new NotificationChannelUriEventArgs { ChannelUri = ChannelUri });
         }
 
+        // The app closes the channel; it is found no more.
+        public void Close()
+        {
+            opened.Remove(ChannelName);
+        }
+
         public void BindToShellTile(Collection<Uri> baseUri)
         {
             ShellTileDomains = baseUri;
@@ -256,6 +262,11 @@ namespace System.IO.IsolatedStorage
         public void Add(string key, object value)
         {
             settings.Add(key, value);
+        }
+
+        public bool Remove(string key)
+        {
+            return settings.Remove(key);
         }
     }
 }
