@@ -14,7 +14,8 @@ namespace Tests
     // for the run. The tests of this class run one after another.
     public class FenmetoTests
     {
-        private static readonly FenmetoServer.Server server = new FenmetoServer.Server(Path.Combine(AppContext.BaseDirectory, "wlclient.properties"));
+        private static readonly string propertiesPath = Path.Combine(AppContext.BaseDirectory, "wlclient.properties");
+        private static FenmetoServer.Server server = new FenmetoServer.Server(propertiesPath);
 
         static FenmetoTests()
         {
@@ -33,6 +34,15 @@ namespace Tests
             {
                 Assert.True(answer.Task.Wait(TimeSpan.FromSeconds(20)), "no answer in time");
                 return answer.Task.Result;
+            }
+        }
+
+        // A response whose text is read for JSON as the library reads a server's reply.
+        private class ResponseText : WLResponse
+        {
+            public ResponseText(string text) : base(HttpStatusCode.OK, text, new WLRequestOptions())
+            {
+                responseTextToJSON(text);
             }
         }
 
@@ -78,6 +88,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AStoppedServerGivesAFailureAndARestartedOneIsChallengedAnew()
+        {
+            Connected();
+            server.Stop();
+            var listener = new Listener();
+            WLClient.getInstance().connect(listener);
+            Assert.Same(WLErrorCode.UNRESPONSIVE_HOST, Assert.IsType<WLFailResponse>(listener.Answer()).getErrorCode());
+
+            server = new FenmetoServer.Server(propertiesPath);
+            server.Start();
+            listener = new Listener();
+            WLClient.getInstance().connect(listener);
+            Assert.Equal(HttpStatusCode.OK, listener.Answer().getStatus());
+            Assert.Equal(server.InstanceId, server.LastHeaders["WL-Instance-Id"]);
+        }
+
+        [Fact]
         public void ConnectAnswersTheDeviceNoProvisioningChallengeWithTheServersToken()
         {
             Connected();
@@ -111,6 +138,15 @@ namespace Tests
             Assert.Equal(HttpStatusCode.BadRequest, failure.getStatus());
             Assert.Equal("BAD_REQUEST", failure.getErrorCode().toString());
             Assert.Equal("The request names no adapter or procedure.", failure.getErrorMsg());
+        }
+
+        [Fact]
+        public void ABodyWithoutAJsonObjectGivesNoResultAndNoErrors()
+        {
+            var options = new WLRequestOptions();
+            Assert.False(new WLProcedureInvocationResult(new WLResponse(HttpStatusCode.OK, "Service Unavailable", options)).isSuccessful());
+            Assert.Empty(new WLProcedureInvocationFailResponse(new WLResponse(HttpStatusCode.NotFound, "<h1>Not Found</h1>", options)).getProcedureInvocationErrors());
+            Assert.Null(new ResponseText("Error {code: 5").getResponseJSON());
         }
 
         [Fact]

@@ -40,8 +40,10 @@ namespace IBM.Fenmeto
                 {
                     throw new FenmetoException(msg.getMessage("Properties.WLCLIENT_ERROR"));
                 }
-                fileStream = new System.IO.StreamReader(fileInfo.Stream);
-                loadProperties();
+                using (fileStream = new System.IO.StreamReader(fileInfo.Stream))
+                {
+                    loadProperties();
+                }
             }
             catch (Exception e)
             {
@@ -78,9 +80,8 @@ namespace IBM.Fenmeto
                         continue;
                     }
 
-                    // Splits on every "=", so only the text up to a second "=" is kept; "k=a=b"
-                    // stores "a".
-                    string[] parts = strLine.Split('=');
+                    // Splits on the first "=" only, so "k=a=b" stores "a=b".
+                    string[] parts = strLine.Split(new char[] { '=' }, 2);
                     if (parts.Length >= 2) { // Ignore invalid properties
                         parts[0] = parts[0].Trim();
                         parts[1] = parts[1].Trim();

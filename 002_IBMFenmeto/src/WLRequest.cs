@@ -22,7 +22,7 @@ namespace IBM.Fenmeto
         private WLRequestOptions requestOptions = null;
 
         private WLConfig config = null;
-        private WLRequestListener requestListener = null;
+        internal WLRequestListener requestListener = null;
 
         private static readonly string AUTHENTICATION_FAILURE = "WL-Authentication-Failure";
         private static readonly string ACCESS_DENIED = "WLClient.accessDenied";
@@ -99,8 +99,17 @@ namespace IBM.Fenmeto
             HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
             // The request body is opened and closed empty; the POST carries all its data in the
             // query string and headers.
-            using (Stream postStream = request.EndGetRequestStream(asyncResult))
+            try
             {
+                using (Stream postStream = request.EndGetRequestStream(asyncResult))
+                {
+                }
+            }
+            catch (System.Net.WebException webException)
+            {
+                // The server could not be reached.
+                requestListener.onFailure(new WLFailResponse(WLErrorCode.UNRESPONSIVE_HOST, webException.Message, requestOptions));
+                return;
             }
 
             request.BeginGetResponse(new AsyncCallback(responseCallback), request);
@@ -123,10 +132,14 @@ namespace IBM.Fenmeto
                     JObject responseBody = WLUtils.pareseResponseTextToJSON(responseString);
 
                     // A 200 or a body holding the authentication success key is reported as
-                    // success; any other status that reaches here calls neither listener method.
-                    if (((int) response.StatusCode) == 200 || (responseBody[AUTHENTICATION_SUCCESS]) != null)
+                    // success; any other status that reaches here is reported as failure.
+                    if (((int) response.StatusCode) == 200 || (responseBody != null && responseBody[AUTHENTICATION_SUCCESS] != null))
                     {
                         requestListener.onSuccess(new WLResponse(response, requestOptions, responseString));
+                    }
+                    else
+                    {
+                        requestListener.onFailure(new WLFailResponse(response, requestOptions, responseString));
                     }
                     webResponseStream.Close();
                     response.Close();
@@ -136,13 +149,23 @@ namespace IBM.Fenmeto
                     // Any non-2xx reply arrives here as a WebException, so 401 and 403 are only
                     // ever examined on this path.
                     HttpWebResponse res = (HttpWebResponse)webException.Response;
+                    if (res == null)
+                    {
+                        // No reply came: the server could not be reached, or the connection failed.
+                        requestListener.onFailure(new WLFailResponse(WLErrorCode.UNRESPONSIVE_HOST, webException.Message, requestOptions));
+                        return;
+                    }
                     
                     WLUtils.LOG("Status code is " + res.StatusCode);
                     // Both 401 and 403 go to challenge checking; if that finds neither form, the
-                    // listener is not told anything.
+                    // listener is told of the failure.
                     if (res.StatusCode.Equals(HttpStatusCode.Unauthorized) || res.StatusCode.Equals(HttpStatusCode.Forbidden))
                     {
-                        checkResponseForChallenges(new WLResponse(res, requestOptions));
+                        WLResponse wlResponse = new WLResponse(res, requestOptions);
+                        if (!checkResponseForChallenges(wlResponse))
+                        {
+                            requestListener.onFailure(new WLFailResponse(wlResponse));
+                        }
                     }
                     else
                     {
@@ -206,6 +229,7 @@ namespace IBM.Fenmeto
                     try {
                         JObject failures = responseJSON.Value<JObject>(AUTHENTICATION_FAILURE);
                         JArray realmNames = new JArray(failures.Properties().Select(p => p.Name).ToArray());
+                        bool failedWithoutHandler = false;
                         for (int i = 0; i < realmNames.Count; i++) {
                             String realm = WLUtils.trimDoubleQuotes(realmNames[i].ToString());
                             JObject failure = failures.Value<JObject>(realm);
@@ -214,10 +238,12 @@ namespace IBM.Fenmeto
                                 handler.handleFailure(failure);
                                 handler.clearWaitingList();
                             } else {
-                                // One failure response is reported for each realm without a
-                                // handler, so the listener may be called more than once.
-                                requestListener.onFailure(new WLFailResponse(response, requestOptions));
+                                failedWithoutHandler = true;
                             }
+                        }
+                        // One failure response is reported for all the realms without a handler.
+                        if (failedWithoutHandler) {
+                            requestListener.onFailure(new WLFailResponse(response, requestOptions));
                         }
 							
                     } catch (JsonReaderException e) {
@@ -247,9 +273,8 @@ namespace IBM.Fenmeto
 
         private bool isWl401 (WLResponse response) {
 
-            // Throws if the reply has no WWW-Authenticate header, assuming getHeaderValue returns
-            // null for a missing header.
-            if ((((int) response.getStatus())) == 401  && response.getHeaderValue(AUTHENTICATE).Equals(COMPOSITE_CHALLENGE)) {
+            // A reply without the WWW-Authenticate header is no challenge.
+            if ((((int) response.getStatus())) == 401  && COMPOSITE_CHALLENGE.Equals(response.getHeaderValue(AUTHENTICATE))) {
                 return true;
             }
             return false;
@@ -414,6 +439,7 @@ namespace IBM.Fenmeto
                 }
             } catch (Exception e) {
                 WLUtils.LOG("error :: " + e.StackTrace);
+                requestListener.onFailure(new WLFailResponse(WLErrorCode.UNEXPECTED_ERROR, e.Message, requestOptions));
             }
         }
 

@@ -56,7 +56,7 @@ namespace IBM.Fenmeto
         {
             foreach (KeyValuePair<string, string> entry in parameters)
             {
-                this.parameters.Add(entry.Key, entry.Value);
+                this.parameters[entry.Key] = entry.Value;
             }
         }
 

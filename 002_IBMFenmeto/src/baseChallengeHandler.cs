@@ -32,6 +32,7 @@ namespace IBM.Fenmeto {
         }
 
         protected void submitFailure(WLResponse wlResponse) {
+            activeRequest.requestListener.onFailure(new WLFailResponse(wlResponse));
             clearChallengeRequests();
         }
 

@@ -17,6 +17,10 @@ namespace IBM.Fenmeto {
             } catch (Exception exc) {
                 WLUtils.LOG(exc.StackTrace);
             }
+            // The active request is answered: the next challenge is handled, and the requests
+            // that waited are resent.
+            activeRequest = null;
+            releaseWaitingList();
         }
 
         public abstract void handleSuccess(JObject identity);

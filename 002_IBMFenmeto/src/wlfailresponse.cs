@@ -95,7 +95,7 @@ namespace IBM.Fenmeto {
         }
 
         public override string ToString() {
-            return base.ToString() + " WLFailResponse [errorMsg=" + errorMsg + ", errorCode=" + errorCode + "]";
+            return base.ToString() + " WLFailResponse [errorMsg=" + errorMsg + ", errorCode=" + errorCode.toString() + "]";
         }
 
     }

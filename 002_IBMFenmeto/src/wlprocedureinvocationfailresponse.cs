@@ -30,7 +30,9 @@ namespace IBM.Fenmeto {
         public JObject getResult() {
             if (jsonResult == null && responseText != null && responseText.Length > 0) {
                 int initialBodyIndex = responseText.IndexOf("{");
-                String errorBody = responseText.Substring(initialBodyIndex, responseText.LastIndexOf("}") + 1 - initialBodyIndex);
+                // Text without a brace pair is parsed whole, so it throws JsonReaderException.
+                String errorBody = initialBodyIndex == -1 || responseText.LastIndexOf("}") < initialBodyIndex ? responseText
+                    : responseText.Substring(initialBodyIndex, responseText.LastIndexOf("}") + 1 - initialBodyIndex);
                 jsonResult = JObject.Parse(errorBody);
             }
             return jsonResult;

@@ -22,8 +22,9 @@ namespace IBM.Fenmeto {
                 int initialBodyIndex = responseText.IndexOf("{");
                 int finalBodyIndex = responseText.LastIndexOf("}") + 1;
 
-                string jsonBody = responseText.Substring(
-                                initialBodyIndex, finalBodyIndex - initialBodyIndex);
+                // Text without a brace pair is parsed whole, so it throws JsonReaderException.
+                string jsonBody = initialBodyIndex == -1 || finalBodyIndex <= initialBodyIndex ? responseText
+                                : responseText.Substring(initialBodyIndex, finalBodyIndex - initialBodyIndex);
                 jsonResult = JObject.Parse(jsonBody);
             }
             return jsonResult;

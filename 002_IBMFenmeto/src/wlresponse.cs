@@ -97,6 +97,9 @@ namespace IBM.Fenmeto {
         }
 
         public String getHeaderValue(String headerName) {
+            if (headers == null) {
+                return null;
+            }
             String[] allHeadersKeys = headers.AllKeys;
 
             Boolean headerExists = allHeadersKeys.Contains(headerName);
@@ -111,7 +114,7 @@ namespace IBM.Fenmeto {
             int initialBodyIndex = responseText.IndexOf('{');
             int finalBodyIndex = responseText.LastIndexOf('}') + 1;
 
-            if ((initialBodyIndex == -1) || (finalBodyIndex == -1)) {
+            if ((initialBodyIndex == -1) || (finalBodyIndex <= initialBodyIndex)) {
                     responseJSON = null;
                     return;
             }

@@ -38,7 +38,7 @@ namespace FenmetoServer
         {
             Dictionary<string, string> properties = File.ReadAllLines(propertiesPath)
                 .Where(line => line.Contains('=') && !line.StartsWith("#"))
-                .ToDictionary(line => line.Split('=')[0].Trim(), line => line.Split('=')[1].Trim());
+                .ToDictionary(line => line.Split('=', 2)[0].Trim(), line => line.Split('=', 2)[1].Trim());
             string root = "http://" + properties["wlServerHost"] + ":" + properties["wlServerPort"] + properties["wlServerContext"].TrimEnd('/');
             appPath = new Uri(root + "/apps/services/api/" + properties["wlAppId"] + "/" + properties["wlEnvironment"] + "/").AbsolutePath;
             listener.Prefixes.Add(root + "/");
@@ -56,6 +56,11 @@ namespace FenmetoServer
                     _ = Task.Run(() => Handle(context));
                 }
             });
+        }
+
+        public void Stop()
+        {
+            listener.Stop();
         }
 
         private void Handle(HttpListenerContext context)
