@@ -1,5 +1,5 @@
 // Working replacement for the Fenmeto application server, for the client library of
-// 002_IBMFenmeto: an HttpListener at the host, port and context of wlclient.properties that
+// IBMFenmeto: an HttpListener at the host, port and context of wlclient.properties that
 // answers init, query and logactivity, with the anti-XSRF and device no-provisioning challenges.
 using System;
 using System.Collections.Generic;
