@@ -37,12 +37,12 @@ namespace Cordova.Extension.Commands
                 // The timeout value is used as the maximum age in seconds, with a 1 ms timeout. So
                 // only a cached position is returned; with 100, it may be up to 100 seconds old.
                 // Otherwise the call times out.
-                var geopot = await locator.GetGeopositionAsync(
+                var geoposition = await locator.GetGeopositionAsync(
                 maximumAge: TimeSpan.FromSeconds(timeout),
                 timeout: TimeSpan.FromMilliseconds(1)
                 );
 
-                var location = geopot.Coordinate;
+                var location = geoposition.Coordinate;
                 DispatchCoordinate(callbackId, location);
             }
             catch (Exception ex)
@@ -59,13 +59,13 @@ namespace Cordova.Extension.Commands
             }
         }
 
-        static Geolocator CreateGeoLocator(bool allowHighPrecion, double desiredAccuracy)
+        static Geolocator CreateGeoLocator(bool allowHighPrecision, double desiredAccuracy)
         {
             // Use best available for precision
             var locator = new Geolocator();
-            locator.DesiredAccuracy = allowHighPrecion ? PositionAccuracy.High : PositionAccuracy.Default;
+            locator.DesiredAccuracy = allowHighPrecision ? PositionAccuracy.High : PositionAccuracy.Default;
 
-            if (allowHighPrecion)
+            if (allowHighPrecision)
             {
                 // Accuracy in meters is set only when high accuracy is on. The cast truncates, so
                 // 12.7 becomes 12.
@@ -83,7 +83,7 @@ namespace Cordova.Extension.Commands
             DispatchCommandResult(res, callbackId);
         }
 
-        void DisatchMock(string callbackId)
+        void DispatchMock(string callbackId)
         {
             var dict = GetMockDict();
             var res = new PluginResult(PluginResult.Status.OK, Dict2String(dict));
@@ -169,16 +169,16 @@ namespace Cordova.Extension.Commands
             var enableHighAccuracy = bool.Parse(options[2] ?? "false");
 
             var desiredAccuracy = double.Parse(options[3] ?? "0");
-            var movementThr = double.Parse(options[4] ?? "0");
-            var returnInterval = double.Parse(options[5] ?? "0");
+            var movementThreshold = double.Parse(options[4] ?? "0");
+            var reportInterval = double.Parse(options[5] ?? "0");
 
             if (id == null) throw new ArgumentException("expected id, but got null");
 
             var locator = CreateGeoLocator(enableHighAccuracy, desiredAccuracy);
-            locator.MovementThreshold = movementThr;
+            locator.MovementThreshold = movementThreshold;
             // The report interval is at least 1000 ms, so 0 becomes 1000 and 5000 stays 5000. The
             // cast to uint drops any fraction.
-            locator.ReportInterval = Math.Max(1000, (uint)returnInterval);
+            locator.ReportInterval = Math.Max(1000, (uint)reportInterval);
 
             TypedEventHandler<Geolocator, PositionChangedEventArgs> onPositionChanged = (_, position) =>
                 DispatchCoordinate(callbackId, position.Position.Coordinate, true);

@@ -79,9 +79,9 @@ namespace IBM.Fenmeto
          
             // Cookies are read back for the app URL and joined as "name=value;" pairs, for example
             // "a=1;b=2;", and also set as a raw cookie header next to the container.
-            System.Net.CookieCollection meCookieCollection = WLCookieManager.cookieContainer.GetCookies(new Uri(config.getAppURL()));
+            System.Net.CookieCollection cookieCollection = WLCookieManager.cookieContainer.GetCookies(new Uri(config.getAppURL()));
             String stringCookies = "";
-            foreach (System.Net.Cookie c in meCookieCollection)
+            foreach (System.Net.Cookie c in cookieCollection)
             {
                 stringCookies = stringCookies + c.Name + "=" + c.Value + ";";
             }
@@ -129,7 +129,7 @@ namespace IBM.Fenmeto
 
                     StreamReader sr = new StreamReader(webResponseStream);
                     responseString = sr.ReadToEnd();
-                    JObject responseBody = WLUtils.pareseResponseTextToJSON(responseString);
+                    JObject responseBody = WLUtils.parseResponseTextToJSON(responseString);
 
                     // A 200 or a body holding the authentication success key is reported as
                     // success; any other status that reaches here is reported as failure.

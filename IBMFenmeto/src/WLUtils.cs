@@ -40,7 +40,7 @@ namespace IBM.Fenmeto
         {
         }
 
-        internal static JObject pareseResponseTextToJSON(string responseText)
+        internal static JObject parseResponseTextToJSON(string responseText)
         {
             //Content can either be a pure JSON, or an html with <textarea> element that holds the JSON. In this case we
             // take the JSON from here
