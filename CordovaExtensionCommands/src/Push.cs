@@ -204,12 +204,10 @@ namespace Cordova.Extension.Commands
             // The message is escaped and then parsed back by JSON.parse, so the script receives an
             // object and the message text must itself be JSON. For example, the body {"a":1}
             // becomes JSON.parse("{\"a\":1}").
-            string[] param = { "WL.Client.Push.__onmessage('{}',JSON.parse(\"" + escapeJsonString(message ?? string.Empty) + "\"))" };
+            string[] param = { WL_CLIENT_PUSH_ONMESSAGE + "('{}',JSON.parse(\"" + escapeJsonString(message ?? string.Empty) + "\"))" };
 
-            ScriptCallback callback = new ScriptCallback(WL_CLIENT_PUSH_ONMESSAGE, param);
-            // The whole expression is run through eval, so the callback built above is replaced
-            // before it is invoked.
-            callback = new ScriptCallback("eval", param); // ios uses eval.
+            // The whole expression is run through eval.
+            ScriptCallback callback = new ScriptCallback("eval", param); // ios uses eval.
             this.InvokeCustomScript(callback, false);
 
         }

@@ -108,7 +108,6 @@ namespace Cordova.Extension.Commands
 
         static IDictionary<String, Object> GetMockDict()
         {
-            var now = new DateTimeOffset(DateTime.Now);
             System.Console.WriteLine("Date: " + DateTime.Now);
             var dict = new Dictionary<String, Object>();
             dict["timestamp"] = Date2MillisecondsInUnix(DateTime.Now);

@@ -128,8 +128,7 @@ namespace IBM.Fenmeto
             }
             catch (UriFormatException e)
             {
-                FenmetoException we = new FenmetoException(e);
-                throw we;
+                throw new FenmetoException(e);
             }
         }
     }

@@ -30,7 +30,6 @@ namespace IBM.Fenmeto {
 
         public WLFailResponse(WLResponse response, WLRequestOptions options) : base(response) {
             status = response.getStatus();
-            Stream streamResponse = response.httpWebResponse.GetResponseStream();
             responseText = response.getResponseText();
             headers = response.httpWebResponse.Headers;
             httpWebResponse = response.httpWebResponse;

@@ -4,15 +4,10 @@ using System.Resources;
 namespace IBM.Fenmeto {
     class WLMessages {
       private WLMessages(){
-        string[] lines;
-
-        lines = IBM.Fenmeto.Resource.messages_properties.Split('\n');
-        
-        foreach (var line in lines)
+        foreach (var line in IBM.Fenmeto.Resource.messages_properties.Split('\n'))
         {
           if(!string.IsNullOrWhiteSpace(line) && !line.StartsWith(HASH)){
-            string[] keyvalue;
-            keyvalue = line.Split('=');
+            string[] keyvalue = line.Split('=');
           
             if (keyvalue.Length >= 2) {
                 messages.Add(keyvalue[0], keyvalue[1]);

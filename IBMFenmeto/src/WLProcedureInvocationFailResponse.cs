@@ -11,7 +11,7 @@ namespace IBM.Fenmeto {
 
         public WLProcedureInvocationFailResponse(WLResponse response) : base(response) {}
 
-        public WLProcedureInvocationFailResponse(WLFailResponse response) : base((WLResponse)response) {
+        public WLProcedureInvocationFailResponse(WLFailResponse response) : base(response) {
             setErrorCode(response.getErrorCode());
             setErrorMsg(response.getErrorMsg());
         }

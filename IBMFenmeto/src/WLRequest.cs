@@ -133,7 +133,7 @@ namespace IBM.Fenmeto
 
                     // A 200 or a body holding the authentication success key is reported as
                     // success; any other status that reaches here is reported as failure.
-                    if (((int) response.StatusCode) == 200 || (responseBody != null && responseBody[AUTHENTICATION_SUCCESS] != null))
+                    if (response.StatusCode == HttpStatusCode.OK || (responseBody != null && responseBody[AUTHENTICATION_SUCCESS] != null))
                     {
                         requestListener.onSuccess(new WLResponse(response, requestOptions, responseString));
                     }
@@ -261,7 +261,7 @@ namespace IBM.Fenmeto
             // Up to Fenmeto 5.0.5 the webapp-framework returns a 401 for bad requests.
             // So we check that the response contains the Fenmeto authentication failure header.
             try {
-                if ((((int) response.getStatus())) == 403 && response.getResponseJSON () != null && response.getResponseJSON()[AUTHENTICATION_FAILURE] != null) {
+                if (response.getStatus() == HttpStatusCode.Forbidden && response.getResponseJSON () != null && response.getResponseJSON()[AUTHENTICATION_FAILURE] != null) {
                     return true;
                 }
             } catch (JsonReaderException e) {
@@ -274,7 +274,7 @@ namespace IBM.Fenmeto
         private bool isWl401 (WLResponse response) {
 
             // A reply without the WWW-Authenticate header is no challenge.
-            if ((((int) response.getStatus())) == 401  && COMPOSITE_CHALLENGE.Equals(response.getHeaderValue(AUTHENTICATE))) {
+            if (response.getStatus() == HttpStatusCode.Unauthorized && COMPOSITE_CHALLENGE.Equals(response.getHeaderValue(AUTHENTICATE))) {
                 return true;
             }
             return false;
@@ -340,9 +340,7 @@ namespace IBM.Fenmeto
             // The isAjaxRequest flag and a random "x" between 0 and 999999 are appended after the
             // caller's parameters, so the URL differs on each send.
             parameters.Add(new NameValuePair(AJAX_REQUEST, TRUE));
-            long rand;
-                rand = new Random().Next(0, 1000000);
-            parameters.Add(new NameValuePair("x", rand.ToString()));
+            parameters.Add(new NameValuePair("x", new Random().Next(0, 1000000).ToString()));
             return WLUtils.UrlEncode(parameters);
         }
 
@@ -421,9 +419,8 @@ namespace IBM.Fenmeto
             if (wlAnswers == null) {
                 resend = true;
             } else {
-                Dictionary<String, Object>.ValueCollection Values = wlAnswers.Values;
                 //read all the values
-                foreach (Object val in Values)
+                foreach (Object val in wlAnswers.Values)
                 {
                     if (val == null)
                     {
