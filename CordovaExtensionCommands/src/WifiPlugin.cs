@@ -16,10 +16,10 @@ namespace Cordova.Extension.Commands
                 this.DispatchCommandResult(new PluginResult(PluginResult.Status.ERROR, 1));
                 return;
             }
-            // As it is not posible to scan for networks in Windows Phone
-            // (READ: What's not supported by Windows Phone? https://msdn.microsoft.com/x
-            //  en-us/library/windows/apps/jj206947(v=vs.105).aspx)
-            // Return current netwotk to the caller, if any
+            // As it is not possible to scan for networks in Windows Phone
+            // (READ: What's not supported by Windows Phone?
+            //  https://msdn.microsoft.com/en-us/library/windows/apps/jj206947(v=vs.105).aspx)
+            // Return current network to the caller, if any
             var ssid = GetCurrentSsid();
             if (ssid == null)
             {
